@@ -1,0 +1,6 @@
+namespace Launcher.Core.Device;
+
+public interface IDeviceIdProvider
+{
+    string Get();
+}

@@ -1,0 +1,7 @@
+namespace Launcher.Core.Hardware;
+
+public interface IVirtualKeyboardService
+{
+    bool IsPhysicalConnected();
+    void ShowVirtual();
+}

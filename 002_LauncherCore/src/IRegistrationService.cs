@@ -1,0 +1,6 @@
+namespace Launcher.Core;
+
+public interface IRegistrationService
+{
+    void Register();
+}

@@ -1,0 +1,20 @@
+using Launcher.Core.Product.Models;
+
+namespace Launcher.Core.Product;
+
+public interface IProductAssetStore
+{
+    IObservable<(string Code, ProductAssets Product)> Cached { get; }
+    
+    Task<ProductAssets> CacheAsync(
+        ProductRemoteInfo remoteInfo,
+        CancellationToken cancellationToken = default);
+
+    Task<bool> IsCached(
+        string productCode,
+        CancellationToken cancellationToken = default);
+    
+    Task<ProductAssets> GetAsync(
+        string productCode,
+        CancellationToken cancellationToken = default);
+}

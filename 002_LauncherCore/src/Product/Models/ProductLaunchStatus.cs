@@ -1,0 +1,18 @@
+namespace Launcher.Core.Product.Models;
+
+public enum ProductLaunchStatus
+{
+    Launched,
+    AlreadyRunning,
+    Cancelled,
+    InvalidLicense,
+    ProcessNotStarted,
+    LicensePathUnresolved,
+    UpdateForced,
+    AccessDenied,
+    ExecutorNotFound,
+    BadExecutor,
+    UserCancelled,
+    InfoNotFound,
+    UnknownError
+}

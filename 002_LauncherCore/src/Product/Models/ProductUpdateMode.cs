@@ -1,0 +1,8 @@
+namespace Launcher.Core.Product.Models;
+
+public enum ProductUpdateMode
+{
+    None,
+    Soft,
+    Force
+}

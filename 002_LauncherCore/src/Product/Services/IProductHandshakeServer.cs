@@ -1,0 +1,9 @@
+namespace Launcher.Core.Product.Services;
+
+public interface IProductHandshakeServer
+{
+    Task PerformAsync(
+        string productCode,
+        string licensePath,
+        CancellationToken cancellationToken = default);
+}

@@ -1,0 +1,9 @@
+using Launcher.Shared.Contracts;
+
+namespace Launcher.Core.Product.Services;
+
+public interface IProductRemoteInfoApi
+{
+    Task<IReadOnlyList<ProductRemoteInfoDto>> FetchAllAsync(
+        CancellationToken cancellationToken = default);
+}

@@ -1,0 +1,7 @@
+namespace Launcher.Core.SelfUpdate;
+
+public interface ISelfUpdateApi
+{
+    Task<SelfVersionInfo> GetVersionInfoAsync(
+        CancellationToken cancellationToken = default);
+}

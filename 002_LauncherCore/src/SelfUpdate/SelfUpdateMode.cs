@@ -1,0 +1,8 @@
+namespace Launcher.Core.SelfUpdate;
+
+public enum SelfUpdateMode
+{
+    None,
+    Soft,
+    Force
+}

@@ -1,0 +1,7 @@
+namespace Launcher.Infrastructure.Configuration;
+
+public enum BackendMode
+{
+    Mock,
+    Real
+}

@@ -1,0 +1,42 @@
+using Launcher.Core.Product.Services;
+using Launcher.Infrastructure.Configuration;
+using Microsoft.Extensions.Options;
+
+namespace Launcher.Infrastructure.Product.Asset;
+
+public class MockProductAssetDownloader : IProductAssetDownloader
+{
+	public MockProductAssetDownloader(IOptions<ProductStorageOptions> storageOptions)
+	{
+		_storageOptions = storageOptions.Value;
+	}
+
+	public Task<(string iconPath, IReadOnlyList<string> screenshotPaths)> LoadImagesAsync(
+		string productCode,
+		string iconUrl,
+		IReadOnlyList<string> screenshotUrls,
+		CancellationToken cancellationToken = default)
+	{
+		var productRootPath = GetProductRootPath(productCode);
+		Directory.CreateDirectory(productRootPath);
+
+		var iconPath = CopyFile(iconUrl, Path.Combine(productRootPath, "icon"));
+		var screenshotPaths = screenshotUrls
+			.Select((u, i) => CopyFile(u, Path.Combine(productRootPath, $"screenshot_{i}")))
+			.ToArray();
+
+		return Task.FromResult((iconPath, (IReadOnlyList<string>)screenshotPaths));
+	}
+
+	private string CopyFile(string sourcePath, string destPathWithoutExtension)
+	{
+		var ext = Path.GetExtension(sourcePath);
+		var destPath = destPathWithoutExtension + ext;
+		File.Copy(sourcePath, destPath, overwrite: true);
+
+		return destPath;
+	}
+
+	private string GetProductRootPath(string productCode)
+		=> Path.Combine(Environment.ExpandEnvironmentVariables(_storageOptions.CacheRootPath.Replace('/', Path.DirectorySeparatorChar)), productCode);
+}

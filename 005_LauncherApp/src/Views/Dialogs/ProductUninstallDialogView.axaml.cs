@@ -1,0 +1,23 @@
+using System.CodeDom.Compiler;
+using System.Diagnostics.CodeAnalysis;
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+
+namespace Launcher.App.Views.Dialogs;
+
+
+public class ProductUninstallDialogView : UserControl
+{
+    public ProductUninstallDialogView()
+    {
+        InitializeComponent(loadXaml: true);
+    }
+
+    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator",
+        "11.3.16.0")]
+    [ExcludeFromCodeCoverage]
+    public void InitializeComponent(bool loadXaml = true)
+    {
+        if (loadXaml) AvaloniaXamlLoader.Load(this);
+    }
+}
