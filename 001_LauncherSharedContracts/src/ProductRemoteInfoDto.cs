@@ -16,4 +16,5 @@ public sealed record ProductRemoteInfoDto(
     IReadOnlyDictionary<string, string> Descriptions,
     IReadOnlyList<string> ScreenshotUrls,
     string IconUrl,
-    string DownloadUrl);
+    string DownloadUrl,
+    string? Categories = null);

@@ -64,7 +64,7 @@ public sealed class LicenseService : ILicenseService
             if (validationResult.IsValid is false)
                 return activationResult = new LicenseActivationResult(
                     productCode,
-                    LicenseActivationStatus.LicenseInvalid,
+                    LicenseActivationStatus.Invalid,
                     validationResult,
                     null,
                     validationResult.Message);
@@ -73,7 +73,7 @@ public sealed class LicenseService : ILicenseService
 
             return activationResult = new LicenseActivationResult(
                 productCode,
-                LicenseActivationStatus.Success,
+                LicenseActivationStatus.Succeeded,
                 validationResult,
                 null,
                 null);
@@ -123,7 +123,7 @@ public sealed class LicenseService : ILicenseService
             result = new LicenseValidationResult(
                 productCode, 
                 DateTime.MinValue, 
-                LicenseValidationStatus.UnknownError, 
+                LicenseValidationStatus.UnknownException, 
                 e.Message);
         }
         
@@ -171,7 +171,7 @@ public sealed class LicenseService : ILicenseService
 
                 return new LicenseActivationResult(
                     productCode,
-                    LicenseActivationStatus.UnknownError,
+                    LicenseActivationStatus.UnknownException,
                     validationResult, 
                     null, 
                     e.Message);

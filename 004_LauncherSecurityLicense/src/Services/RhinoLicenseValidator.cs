@@ -104,7 +104,7 @@ public sealed class RhinoLicenseValidator : ILicenseValidator
                 return new LicenseValidationResult(
                     expectedProductCode, 
                     expirationDate, 
-                    LicenseValidationStatus.ProductCodeMismatch, 
+                    LicenseValidationStatus.WrongProduct, 
                     null);
             }
             
@@ -136,7 +136,7 @@ public sealed class RhinoLicenseValidator : ILicenseValidator
                 return new LicenseValidationResult(
                     expectedProductCode, 
                     expirationDate, 
-                    LicenseValidationStatus.TimeManipulated);
+                    LicenseValidationStatus.TimeManipulation);
             }
             
             if (_timeValidator.Validate() is false)
@@ -144,7 +144,7 @@ public sealed class RhinoLicenseValidator : ILicenseValidator
                 return new LicenseValidationResult(
                     expectedProductCode, 
                     expirationDate, 
-                    LicenseValidationStatus.TimeManipulated);
+                    LicenseValidationStatus.TimeManipulation);
             }
             
             return new LicenseValidationResult(expectedProductCode, expirationDate, LicenseValidationStatus.Valid);
@@ -171,12 +171,12 @@ public sealed class RhinoLicenseValidator : ILicenseValidator
             return new LicenseValidationResult(
                 expectedProductCode,
                 expirationDate,
-                LicenseValidationStatus.NoInternetConnection);
+                LicenseValidationStatus.NoInternet);
         }
         catch (RhinoLicensingException e)
         {
             _logger.LogError(e, "Invalid signature: {ProductCode}", expectedProductCode);
-            return new LicenseValidationResult(expectedProductCode, expirationDate, LicenseValidationStatus.SignatureInvalid);
+            return new LicenseValidationResult(expectedProductCode, expirationDate, LicenseValidationStatus.InvalidSignature);
         }
         catch (Exception e)
         {
@@ -185,7 +185,7 @@ public sealed class RhinoLicenseValidator : ILicenseValidator
             return new LicenseValidationResult(
                 expectedProductCode,
                 expirationDate,
-                LicenseValidationStatus.UnknownError,
+                LicenseValidationStatus.UnknownException,
                 e.Message);
         }
     }

@@ -5,15 +5,14 @@ namespace Launcher.Core.Product.Models
     public static class ProductDownloadStatusExtensions
     {
         public static bool IsRunning(this ProductDownloadStatus value) =>
-            value is ProductDownloadStatus.Starting or ProductDownloadStatus.Downloading;
+            value is ProductDownloadStatus.Downloading;
 
         public static bool IsDiskError(this ProductDownloadStatus value) => value is
-            ProductDownloadStatus.DiskError or
-            ProductDownloadStatus.DiskPermissionError or
-            ProductDownloadStatus.DiskOverFlowError;
+            ProductDownloadStatus.DiskFull or
+            ProductDownloadStatus.IOAccessDenied;
 
         public static bool IsNetError(this ProductDownloadStatus value) =>
-            value is ProductDownloadStatus.NetError or ProductDownloadStatus.InvalidConfig;
+            value is ProductDownloadStatus.NetError;
 
         public static bool IsError(this ProductDownloadStatus value) => value is
             ProductDownloadStatus.WrongChecksum or

@@ -49,7 +49,7 @@ namespace Launcher.Core.Product.Models
             PathValidationResult = result;
             switch (result.Status)
             {
-                case ProductDestPathValidationStatus.Success:
+                case ProductDestPathValidationStatus.Valid:
                     return true;
                 default:
                     Failed(ProductInstallationStatus.PathInvalid, result.Message);
@@ -62,7 +62,7 @@ namespace Launcher.Core.Product.Models
             ResolveResult = result;
             switch (result.Status)
             {
-                case ProductInstallationResolveStatus.Success:
+                case ProductInstallationResolveStatus.Succeeded:
                     return true;
                 default:
                     Failed(ProductInstallationStatus.Unresolved, result.Message);

@@ -4,14 +4,11 @@ namespace Launcher.Core.Product.Models
     {
         public static bool IsError(this ProductLaunchStatus value) => value is
             ProductLaunchStatus.InvalidLicense or
-            ProductLaunchStatus.InstallationRequired or
-            ProductLaunchStatus.ExecutableNotFound or
-            ProductLaunchStatus.EntryPointNotFound or
-            ProductLaunchStatus.ProcessStartFailed or
+            ProductLaunchStatus.InfoNotFound or
+            ProductLaunchStatus.ExecutorNotFound or
+            ProductLaunchStatus.BadExecutor or
+            ProductLaunchStatus.ProcessNotStarted or
             ProductLaunchStatus.UnknownError or
-            ProductLaunchStatus.UpdateRequired or
-            ProductLaunchStatus.DeploymentInProgress or
-            ProductLaunchStatus.UpdateCheckFailed or
-            ProductLaunchStatus.Unknown;
+            ProductLaunchStatus.UpdateForced;
     }
 }

@@ -63,7 +63,7 @@ public sealed class ProductModelManager : IDisposable
         deploymentManager.QueueChanged.Subscribe(OnDeploymentQueueChanged).DisposeWith(_disposables);
         licenseService.ValidationFinished.Subscribe(OnLicenseValidationFinished).DisposeWith(_disposables);
         licenseService.ActivationFinished.Subscribe(OnLicenseActivationFinished).DisposeWith(_disposables);
-        assetStore.Cached.Subscribe(x => { RefreshAssets(x.Code, x.Assets); }).DisposeWith(_disposables);
+        assetStore.Cached.Subscribe(x => { RefreshAssets(x.Code, x.Product); }).DisposeWith(_disposables);
         installer.Installed.SelectMany(OnInstalledOrUpdatedAsync).Subscribe().DisposeWith(_disposables);
         installer.Resolved.SelectMany(OnResolvedAsync).Subscribe().DisposeWith(_disposables);
         installer.Updated.SelectMany(OnInstalledOrUpdatedAsync).Subscribe().DisposeWith(_disposables);
@@ -308,7 +308,7 @@ public sealed class ProductModelManager : IDisposable
     {
         try
         {
-            if (result.Status != ProductInstallationResolveStatus.Resolved)
+            if (result.Status != ProductInstallationResolveStatus.Succeeded)
             {
                 return Unit.Default;
             }

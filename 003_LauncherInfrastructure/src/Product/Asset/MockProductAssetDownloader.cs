@@ -11,7 +11,7 @@ public class MockProductAssetDownloader : IProductAssetDownloader
 		_storageOptions = storageOptions.Value;
 	}
 
-	public Task<(string iconPath, IReadOnlyList<string> screenshotPaths)> LoadImagesAsync(
+	public Task<(string Icon, IReadOnlyList<string> Screenshots)> LoadImagesAsync(
 		string productCode,
 		string iconUrl,
 		IReadOnlyList<string> screenshotUrls,
@@ -39,4 +39,6 @@ public class MockProductAssetDownloader : IProductAssetDownloader
 
 	private string GetProductRootPath(string productCode)
 		=> Path.Combine(Environment.ExpandEnvironmentVariables(_storageOptions.CacheRootPath.Replace('/', Path.DirectorySeparatorChar)), productCode);
+
+	private readonly ProductStorageOptions _storageOptions;
 }

@@ -21,7 +21,7 @@ public sealed class ProductAssetStore : IProductAssetStore
 		_logger = logger;
 	}
 
-	public IObservable<(string productCode, ProductAssets assets)> Cached => _cached;
+	public IObservable<(string Code, ProductAssets Product)> Cached => _cached;
 
 	public async Task<ProductAssets> CacheAsync(ProductRemoteInfo remoteInfo,
 		CancellationToken cancellationToken = default)
@@ -62,8 +62,8 @@ public sealed class ProductAssetStore : IProductAssetStore
 			var rootPath = GetProductRootPath(productCode);
 			if (!Directory.Exists(rootPath))
 			{
-				return new ProductAssets(iconPath: null, descriptions: null, locNames: null,
-					screenshotPaths: screenshotPaths);
+				return new ProductAssets(LocNames: null, Description: null, IconPath: null,
+					ScreenshotPaths: screenshotPaths);
 			}
 
 			string? iconPath = null;
@@ -94,7 +94,7 @@ public sealed class ProductAssetStore : IProductAssetStore
 			_logger.LogCritical(ex, "Exception on getting product assets: {ProductCode}", productCode);
 		}
 
-		return new ProductAssets(locNames: null, descriptions: null, iconPath: null, screenshotPaths: screenshotPaths);
+		return new ProductAssets(LocNames: null, Description: null, IconPath: null, ScreenshotPaths: screenshotPaths);
 	}
 
 	private async Task WriteLocTextsAsync(string path, IReadOnlyDictionary<string, string> localizedTexts,
@@ -112,9 +112,8 @@ public sealed class ProductAssetStore : IProductAssetStore
 		}
 
 		var json = await File.ReadAllTextAsync(path, cancellationToken);
-		return ((IReadOnlyDictionary<string, string>?)JsonSerializer.Deserialize<Dictionary<string, string>>(json,
-				SERIALIZER_OPTIONS))
-			?.Map(m => new LocStrings(m));
+		return JsonSerializer.Deserialize<Dictionary<string, string>>(json,
+				SERIALIZER_OPTIONS) is { } map ? new LocStrings(map) : null;
 	}
 
 	private string GetProductRootPath(string productCode)

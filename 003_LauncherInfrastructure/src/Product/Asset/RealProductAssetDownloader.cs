@@ -14,7 +14,7 @@ public class RealProductAssetDownloader : IProductAssetDownloader
         _serviceProvider = serviceProvider;
     }
 
-    public async Task<(string? IconPath, IReadOnlyList<string> ScreenshotPaths)> LoadImagesAsync(string destPath, string? iconUrl,
+    public async Task<(string? Icon, IReadOnlyList<string> Screenshots)> LoadImagesAsync(string destPath, string? iconUrl,
         IReadOnlyList<string> screenshotUrls,
         CancellationToken cancellationToken = default)
     {

@@ -31,7 +31,7 @@ public sealed partial class MockProductDownloader : IProductDownloader
 
             if (!File.Exists(packagePath))
             {
-                handle.Failed(new NetError(NetErrorCode.Http));
+                handle.Failed(new NetError(NetErrorCode.NotFound));
                 return null;
             }
 
@@ -49,10 +49,23 @@ public sealed partial class MockProductDownloader : IProductDownloader
         catch (Exception error)
         {
             _logger.LogCritical(error, "Unknown exception");
-            handle.Failed(ProductDownloadStatus.UnknownError, error.Message);
+            handle.Failed(ProductDownloadStatus.UnknownException, error.Message);
         }
 
         return null;
+    }
+
+    public bool DeletePackage(ProductRemoteInfo remoteInfo)
+    {
+        string packagePath = GetPackagePath(remoteInfo);
+
+        if (!File.Exists(packagePath))
+        {
+            return false;
+        }
+
+        File.Delete(packagePath);
+        return true;
     }
 
     public void Pause()

@@ -26,14 +26,14 @@ namespace Launcher.Infrastructure.Product.Deployment {
                 }
 
                 if (mainExePath == null)
-                    return ProductInstallationResolveResult.Failed(ProductInstallationResolveStatus.ProductNotFound, null);
+                    return ProductInstallationResolveResult.Failed(ProductInstallationResolveStatus.ExeNotFound, null);
                 var installationManifest = new ProductInstallationManifest(rootPath, mainExePath, DateTimeOffset.Now);
                 _installationManifestStore.Add(installationManifest);
 
                 return ProductInstallationResolveResult.Succeeded(installationManifest);
             } catch (Exception e) {
                 _logger.LogCritical(e, "Unknown exception");
-                return ProductInstallationResolveResult.Failed(ProductInstallationResolveStatus.Unknown, e.Message);
+                return ProductInstallationResolveResult.Failed(ProductInstallationResolveStatus.UnknownException, e.Message);
             }
         }
 
@@ -49,14 +49,14 @@ namespace Launcher.Infrastructure.Product.Deployment {
                 }
 
                 if (mainExePath == null)
-                    return ProductInstallationResolveResult.Failed(ProductInstallationResolveStatus.ProductNotFound, null);
+                    return ProductInstallationResolveResult.Failed(ProductInstallationResolveStatus.ExeNotFound, null);
                 var installationManifest = new ProductInstallationManifest(rootPath, mainExePath, DateTimeOffset.Now);
                 await _installationManifestStore.AddAsync(installationManifest, cancellationToken);
 
                 return ProductInstallationResolveResult.Succeeded(installationManifest);
             } catch (Exception e) {
                 _logger.LogCritical(e, "Unknown exception");
-                return ProductInstallationResolveResult.Failed(ProductInstallationResolveStatus.Unknown, e.Message);
+                return ProductInstallationResolveResult.Failed(ProductInstallationResolveStatus.UnknownException, e.Message);
             }
         }
 
@@ -66,29 +66,29 @@ namespace Launcher.Infrastructure.Product.Deployment {
         private (string? MainExePath, ProductInstallationResolveResult? Error) Validate(string rootPath, string productCode, SemVersion? version = null) {
             if (string.IsNullOrWhiteSpace(rootPath)) {
                 _logger.LogWarning("Path is empty");
-                return (null, ProductInstallationResolveResult.Failed(ProductInstallationResolveStatus.EmptyProductPath, null));
+                return (null, ProductInstallationResolveResult.Failed(ProductInstallationResolveStatus.PathEmpty, null));
             }
 
             var mainExePath = FindMainExe(rootPath);
             if (mainExePath == null) {
                 _logger.LogError("Exe file not found: {RootPath}", rootPath);
-                return (null, ProductInstallationResolveResult.Failed(ProductInstallationResolveStatus.ProductNotFound, null));
+                return (null, ProductInstallationResolveResult.Failed(ProductInstallationResolveStatus.ExeNotFound, null));
             }
 
             var buildManifest = _buildManifestLocator.Locate(rootPath);
             if (buildManifest == null) {
                 _logger.LogError("Build manifest not found: {RootPath}", rootPath);
-                return (null, ProductInstallationResolveResult.Failed(ProductInstallationResolveStatus.ManifestNotExist, null));
+                return (null, ProductInstallationResolveResult.Failed(ProductInstallationResolveStatus.BuildManifestNotFound, null));
             }
 
             if (buildManifest.ProductCode != productCode) {
                 _logger.LogError("Wrong product code: expected={Expected}, actual={Actual}", productCode, buildManifest.ProductCode);
-                return (null, ProductInstallationResolveResult.Failed(ProductInstallationResolveStatus.ProductCodeMismatch, null));
+                return (null, ProductInstallationResolveResult.Failed(ProductInstallationResolveStatus.WrongCode, null));
             }
 
             if (!CheckVersion(buildManifest, version)) {
                 _logger.LogError("Wrong version: expected={Expected}, actual={Actual}", version, buildManifest.Version);
-                return (null, ProductInstallationResolveResult.Failed(ProductInstallationResolveStatus.VersionMismatch, null));
+                return (null, ProductInstallationResolveResult.Failed(ProductInstallationResolveStatus.WrongVersion, null));
             }
 
             return (mainExePath, null);

@@ -63,7 +63,7 @@ namespace Launcher.Infrastructure.Product.Deployment {
                 return false;
             }
 
-            handle.Status.Value = ProductInstallationStatus.Resolving;
+            handle.Status.Value = ProductInstallationStatus.Finalizing;
             var resolveResult = await _resolver.ResolveAsync(destinationPath, productCode, null, cancellationToken);
             if (!handle.CheckResolveResult(resolveResult)) {
                 DeleteDirectoryRecursiveIfExists(destinationPath);
@@ -103,7 +103,7 @@ namespace Launcher.Infrastructure.Product.Deployment {
 
         public ProductInstallationResolveResult Resolve(string rootPath, string productCode, SemVersion? version = null) {
             var result = _resolver.Resolve(rootPath, productCode, version);
-            if (result.Status == ProductInstallationResolveStatus.Success) {
+            if (result.Status == ProductInstallationResolveStatus.Succeeded) {
                 _resolved.OnNext(result);
             }
 
@@ -112,7 +112,7 @@ namespace Launcher.Infrastructure.Product.Deployment {
 
         public async Task<ProductInstallationResolveResult> ResolveAsync(string rootPath, string productCode, SemVersion? version = null, CancellationToken cancellationToken = default) {
             var result = await _resolver.ResolveAsync(rootPath, productCode, version, cancellationToken);
-            if (result.Status == ProductInstallationResolveStatus.Success) {
+            if (result.Status == ProductInstallationResolveStatus.Succeeded) {
                 _resolved.OnNext(result);
             }
 
@@ -125,7 +125,7 @@ namespace Launcher.Infrastructure.Product.Deployment {
             // ReSharper disable once InlineTemporaryVariable
             var tmpPath = $"{destinationPath.TrimEnd(Path.DirectorySeparatorChar)}.tmp{Path.DirectorySeparatorChar}";
             try {
-                handle.Status.Value = ProductInstallationStatus.Extracting;
+                handle.Status.Value = ProductInstallationStatus.Preparing;
                 await using var stream = File.OpenRead(packagePath);
                 await using var archive = await ArchiveFactory.OpenAsyncArchive(stream, null, cancellationToken);
                 var size = await archive.TotalUncompressedSizeAsync();
@@ -137,7 +137,7 @@ namespace Launcher.Infrastructure.Product.Deployment {
                     return false;
                 }
 
-                handle.Status.Value = ProductInstallationStatus.Preparing;
+                handle.Status.Value = ProductInstallationStatus.Installing;
                 var options = new ExtractionOptions {
                     ExtractFullPath = true,
                     Overwrite = true
@@ -165,13 +165,13 @@ namespace Launcher.Infrastructure.Product.Deployment {
         private static bool HasEnoughDiskSpace(ProductInstallationHandle handle, string destinationPath, long size) {
             var rootPath = Path.GetPathRoot(destinationPath);
             if (string.IsNullOrWhiteSpace(rootPath)) {
-                handle.Failed(ProductInstallationStatus.DrivePathError);
+                handle.Failed(ProductInstallationStatus.DiskNotFound);
                 return false;
             }
 
             var drive = new DriveInfo(rootPath);
             if (!drive.IsReady) {
-                handle.Failed(ProductInstallationStatus.DriveNotReady);
+                handle.Failed(ProductInstallationStatus.DiskNotReady);
                 return false;
             }
 
@@ -193,16 +193,16 @@ namespace Launcher.Infrastructure.Product.Deployment {
                 // Access denied
                 case UnauthorizedAccessException when e.HResult == AccessDeniedHResult:
                     _logger.LogDebug("Access denied on extracting");
-                    handle.Failed(ProductInstallationStatus.SecurityError);
+                    handle.Failed(ProductInstallationStatus.AccessDenied);
                     break;
                 case UnauthorizedAccessException:
                     _logger.LogWarning(e, "Unknown extract access exception");
-                    handle.Failed(ProductInstallationStatus.SecurityError, e.Message);
+                    handle.Failed(ProductInstallationStatus.AccessDenied, e.Message);
                     break;
                 // Sharing or lock violation
                 case IOException when e.HResult is SharingViolationHResult or LockViolationHResult:
                     _logger.LogDebug(e, "Sharing or lock violation on extracting");
-                    handle.Failed(ProductInstallationStatus.DiskBusy);
+                    handle.Failed(ProductInstallationStatus.SharingOrLockViolation);
                     break;
                 // Disk full
                 case IOException when e.HResult is HandleDiskFullHResult or DiskFullHResult:
@@ -211,11 +211,11 @@ namespace Launcher.Infrastructure.Product.Deployment {
                     break;
                 case IOException:
                     _logger.LogCritical(e, "Unknown IO extract exception");
-                    handle.Failed(ProductInstallationStatus.Unknown, e.Message);
+                    handle.Failed(ProductInstallationStatus.UnknownException, e.Message);
                     break;
                 default:
                     _logger.LogCritical(e, "Unknown extract exception");
-                    handle.Failed(ProductInstallationStatus.Unknown, e.Message);
+                    handle.Failed(ProductInstallationStatus.UnknownException, e.Message);
                     break;
             }
         }

@@ -23,7 +23,7 @@ namespace Launcher.Infrastructure.Product.Deployment
         {
             try
             {
-                handle.Status.Value = ProductDownloadStatus.VERIFY;
+                handle.Status.Value = ProductDownloadStatus.VerifyingChecksum;
                 if (string.IsNullOrWhiteSpace(remoteInfo.Checksum))
                 {
                     //checksum(SHA256) == null인 제품은 검증하지 않음
@@ -46,7 +46,7 @@ namespace Launcher.Infrastructure.Product.Deployment
                         remoteInfo.Code,
                         remoteInfo.Checksum,
                         computed);
-                    handle.Failed(ProductDownloadStatus.FAIL_INTEGRITY);
+                    handle.Failed(ProductDownloadStatus.WrongChecksum);
                 }
 
                 return result;
@@ -59,7 +59,7 @@ namespace Launcher.Infrastructure.Product.Deployment
             catch (Exception e)
             {
                 _logger.LogCritical(e, "Unknown exception");
-                handle.Failed(ProductDownloadStatus.EXCEPTION, e.Message);
+                handle.Failed(ProductDownloadStatus.UnknownException, e.Message);
                 return false;
             }
         }

@@ -8,6 +8,7 @@ using Launcher.Infrastructure.Configuration;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Path = System.IO.Path;
+using DownloadProgressChangedEventArgs = Downloader.DownloadProgressChangedEventArgs;
 
 namespace Launcher.Infrastructure.Product.Deployment;
 
@@ -67,6 +68,21 @@ public sealed partial class RealProductDownloader : IProductDownloader
 
 	public void Pause() => _downloadService.Pause();
 	public void Resume() => _downloadService.Resume();
+
+	private async Task<bool> DoDownloadAsync(ProductDownloadHandle handle, ProductRemoteInfo remoteInfo, string packagePath, CancellationToken cancellationToken)
+	{
+		try
+		{
+			handle.Status.Value = ProductDownloadStatus.Downloading;
+			await DoDownloadAttemptAsync(handle, remoteInfo.DownloadUrl, packagePath, cancellationToken);
+			return true;
+		}
+		catch (Exception ex)
+		{
+			HandleDownloadException(ex, handle, remoteInfo);
+			return false;
+		}
+	}
 
 	private async Task DoDownloadAttemptAsync(ProductDownloadHandle handle, string downloadUrl, string packagePath, CancellationToken cancellationToken)
 	{
@@ -162,11 +178,11 @@ public sealed partial class RealProductDownloader : IProductDownloader
 				if (httpEx.StatusCode == HttpStatusCode.RequestedRangeNotSatisfiable)
 				{
 					DeletePackage(remoteInfo);
-					handle.Failed(ProductDownloadStatus.RemoteFileCorruptionError);
+					handle.Failed(ProductDownloadStatus.HttpRangeNotSatisfiable);
 					return;
 				}
 
-				handle.Failed(ProductDownloadStatus.NetworkError, ex.Message);
+				handle.Failed(ProductDownloadStatus.NetError, ex.Message);
 				return;
 
 			case UnauthorizedAccessException:
@@ -174,12 +190,12 @@ public sealed partial class RealProductDownloader : IProductDownloader
 				if (ex.HResult is unchecked((int)0x80070005))
 				{
 					_logger.LogDebug(ex, "Access denied on downloading");
-					handle.Failed(ProductDownloadStatus.UnauthorizedAccessError);
+					handle.Failed(ProductDownloadStatus.IOAccessDenied);
 					return;
 				}
 
 				_logger.LogCritical(ex, "Unknown download access exception");
-				handle.Failed(ProductDownloadStatus.UnauthorizedAccessError, ex.Message);
+				handle.Failed(ProductDownloadStatus.IOAccessDenied, ex.Message);
 				return;
 
 			case IOException:
@@ -189,25 +205,25 @@ public sealed partial class RealProductDownloader : IProductDownloader
 					// 0x80070021 error: "Lock violation on downloading"
 					case unchecked((int)0x80070020) or unchecked((int)0x80070021):
 						_logger.LogDebug(ex, "Sharing or lock violation on downloading");
-						handle.Failed(ProductDownloadStatus.FileAccessSharingError);
+						handle.Failed(ProductDownloadStatus.IOSharingOrLockViolation);
 						return;
 
 					// 0x80070070 error: "There is not enough space on the disk" => disk is full
 					// 0x80070027 error: "The disk is full" => disk is full
 					case unchecked((int)0x80070070) or unchecked((int)0x80070027):
 						_logger.LogDebug(ex, "Disk is full on downloading");
-						handle.Failed(ProductDownloadStatus.DiskFullError);
+						handle.Failed(ProductDownloadStatus.DiskFull);
 						return;
 				}
 
 				_logger.LogCritical(ex, "Unknown IO download exception");
-				handle.Failed(ProductDownloadStatus.NetworkError, ex.Message);
+				handle.Failed(ProductDownloadStatus.NetError, ex.Message);
 				return;
 
 			default:
 				_logger.LogCritical(ex, "Unknown download exception");
 				DeletePackage(remoteInfo);
-				handle.Failed(ProductDownloadStatus.NetworkError, ex.Message);
+				handle.Failed(ProductDownloadStatus.NetError, ex.Message);
 				return;
 		}
 	}

@@ -125,7 +125,8 @@ public sealed class ProductRemoteInfoRepository : IProductRemoteInfoRepository
             new LocStrings(dto.Descriptions),
             dto.ScreenshotUrls,
             dto.IconUrl!,
-            dto.DownloadUrl!
+            dto.DownloadUrl!,
+            Enum.TryParse(dto.Categories, out ProductCategories categories) ? categories : ProductCategories.None
         );
 
         return true;

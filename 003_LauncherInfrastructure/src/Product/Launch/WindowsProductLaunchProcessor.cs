@@ -24,7 +24,7 @@ public class WindowsProductLaunchProcessor : IProductLaunchProcessor
             // A file removed after this check still ends as FileNotFound through native error 2.
             if (!File.Exists(path))
             {
-                return ProductLaunchResult.Failed(ProductLaunchStatus.FileNotFound);
+                return ProductLaunchResult.Failed(ProductLaunchStatus.ExecutorNotFound);
             }
 
             // A second launch of the same executable returns the running copy instead of starting
@@ -46,7 +46,7 @@ public class WindowsProductLaunchProcessor : IProductLaunchProcessor
             var process = Process.Start(startInfo);
             if (process == null)
             {
-                return ProductLaunchResult.Failed(ProductLaunchStatus.StartFailed);
+                return ProductLaunchResult.Failed(ProductLaunchStatus.ProcessNotStarted);
             }
 
             return ProductLaunchResult.Launched(process);
@@ -57,7 +57,7 @@ public class WindowsProductLaunchProcessor : IProductLaunchProcessor
             {
                 case 2: // ERROR_FILE_NOT_FOUND
                     _logger.LogError(ex, "Executor not found: {Path}", path);
-                    return ProductLaunchResult.Failed(ProductLaunchStatus.FileNotFound);
+                    return ProductLaunchResult.Failed(ProductLaunchStatus.ExecutorNotFound);
 
                 case 5: // ERROR_ACCESS_DENIED
                     _logger.LogWarning(ex, "Access denied: {Path}", path);
@@ -72,7 +72,7 @@ public class WindowsProductLaunchProcessor : IProductLaunchProcessor
                 // level.
                 case 1223: // ERROR_CANCELLED (UAC)
                     _logger.LogDebug(ex, "User cancelled: {Path}", path);
-                    return ProductLaunchResult.Failed(ProductLaunchStatus.LaunchCancelled);
+                    return ProductLaunchResult.Failed(ProductLaunchStatus.UserCancelled);
 
                 default:
                     _logger.LogCritical(ex, "Unknown error: {Path}", path);
