@@ -45,6 +45,12 @@ public class App : Application
     public override void Initialize()
     {
         AvaloniaXamlLoader.Load(this);
+
+        // The style sheet written in code, and the brushes it builds from the colour resources.
+        CompiledAvaloniaXaml.StylesLoader.PopulateResources(this, Resources);
+        var styles = new Avalonia.Styling.Styles();
+        CompiledAvaloniaXaml.StylesLoader.Populate(_services, styles);
+        Styles.Add(styles);
     }
 
     public override void OnFrameworkInitializationCompleted()

@@ -1,4 +1,4 @@
-using Launcher.App.ViewModels.Dialog;
+using Launcher.App.ViewModels.Dialogs;
 using Launcher.Core.Product.Models;
 using Microsoft.Extensions.DependencyInjection;
 

@@ -50,7 +50,7 @@ public sealed class ErrorMonitor(
             .DisposeWith(_disposables);
 
         productLaunchService.LaunchFinished
-            .Where(r => r.Status == ProductLaunchStatus.GameServerRunning || r.Status.IsError())
+            .Where(r => r.Status == ProductLaunchStatus.AlreadyRunning || r.Status.IsError())
             .ObserveOn(RxSchedulers.MainThreadScheduler)
             .Subscribe(OnLaunchError)
             .DisposeWith(_disposables);

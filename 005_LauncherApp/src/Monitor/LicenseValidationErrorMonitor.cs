@@ -29,7 +29,7 @@ public sealed class LicenseValidationErrorMonitor(
 
     public System.Threading.Tasks.Task StartAsync(System.Threading.CancellationToken cancellationToken) {
         licenseService.ValidationFinished
-            .Where(r => r.Status.IsError() && r.Status != LicenseValidationStatus.NoLicense)
+            .Where(r => r.Status.IsError() && r.Status != LicenseValidationStatus.FileNotFound)
             .ObserveOn(RxSchedulers.MainThreadScheduler)
             .Subscribe(OnLicenseValidationError)
             .DisposeWith(_disposables);

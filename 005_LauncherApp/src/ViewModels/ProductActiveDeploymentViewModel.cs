@@ -52,7 +52,7 @@ public sealed partial class ProductActiveDeploymentViewModel : ObservableObject,
         // inactive.
         if (handle is null)
         {
-            return Observable.Return(new HandleValues(string.Empty, ProductDownloadStatus.None, ProductInstallationStatus.None));
+            return Observable.Return(new HandleValues(string.Empty, ProductDownloadStatus.Idle, ProductInstallationStatus.Idle));
         }
 
         // CombineLatest emits only after all nine streams have produced a value, then on every
@@ -108,7 +108,7 @@ public sealed partial class ProductActiveDeploymentViewModel : ObservableObject,
         }
 
         StatusMessage = GetStatusMessage(values.DownloadStatus, values.InstallationStatus);
-        IsActive = values.DownloadStatus is ProductDownloadStatus.Downloading or ProductDownloadStatus.Verifying
+        IsActive = values.DownloadStatus is ProductDownloadStatus.Downloading or ProductDownloadStatus.VerifyingChecksum
                 || values.InstallationStatus is ProductInstallationStatus.Preparing or ProductInstallationStatus.Installing or ProductInstallationStatus.Finalizing;
         IsBytesVisible = values.DownloadStatus == ProductDownloadStatus.Downloading
             || values.InstallationStatus == ProductInstallationStatus.Installing;
@@ -137,7 +137,7 @@ public sealed partial class ProductActiveDeploymentViewModel : ObservableObject,
         return downloadStatus switch
         {
             ProductDownloadStatus.Downloading => "DeploymentStatusDownloading",
-            ProductDownloadStatus.Verifying => "DeploymentStatusVerifyingChecksum",
+            ProductDownloadStatus.VerifyingChecksum => "DeploymentStatusVerifyingChecksum",
             _ => installationStatus switch
             {
                 ProductInstallationStatus.Preparing => "DeploymentStatusInstallationPreparing",

@@ -130,7 +130,7 @@ public partial class MainWindow : Window
             return;
         }
 
-        if (dialog.ShowClose)
+        if (dialog.CanClose)
         {
             model.CloseDialog();
         }

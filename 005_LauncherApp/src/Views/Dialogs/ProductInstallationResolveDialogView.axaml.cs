@@ -1,7 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 
-using Launcher.App.ViewModels.Dialog;
+using Launcher.App.ViewModels.Dialogs;
 
 
 namespace Launcher.App.Views.Dialogs;
