@@ -19,6 +19,7 @@ public class CatalogTests
         var manager = host.Get<ProductModelManager>();
 
         await manager.FetchAsync();
+        await DeploymentTests.WaitUntil(() => manager.Items.Count == 3);
 
         Assert.Equal(["animal-atlas", "cell-lab", "green-house"], manager.Items.Select(i => i.Code).Order());
         var greenHouse = manager.Get("green-house")!;

@@ -28,7 +28,7 @@ public sealed class TestHost : IDisposable
     public readonly IHost Host;
     public readonly IServiceCollection Services;
 
-    public TestHost(Dictionary<string, string?>? settings = null, SelfVersionInfoDto? selfVersion = null)
+    public TestHost(Dictionary<string, string?>? settings = null, SelfVersionInfoDto? selfVersion = null, bool app = false)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -50,6 +50,10 @@ public sealed class TestHost : IDisposable
             })
             .AddInMemoryCollection(settings ?? []);
         builder.Services.AddCore().AddSecurity(builder.Configuration).AddInfrastructure(builder.Configuration);
+        if (app)
+        {
+            Launcher.App.DependencyInjection.AddApp(builder.Services);
+        }
         Services = builder.Services;
         Host = builder.Build();
     }
@@ -79,6 +83,17 @@ public sealed class TestHost : IDisposable
     {
         Host.Dispose();
         Backend.Dispose();
-        Directory.Delete(Root, true);
+        // Background work (asset caching) may still be writing for a moment after the host stops.
+        for (var attempt = 0; Directory.Exists(Root); attempt++)
+        {
+            try
+            {
+                Directory.Delete(Root, true);
+            }
+            catch (IOException) when (attempt < 20)
+            {
+                Thread.Sleep(50);
+            }
+        }
     }
 }
