@@ -17,9 +17,9 @@ public class AppTests : IDisposable
     private TestHost? _host;
     private MainViewModel? _main;
 
-    private async Task<(TestHost Host, MainViewModel Main)> StartAsync(SelfVersionInfoDto? selfVersion = null)
+    private async Task<(TestHost Host, MainViewModel Main)> StartAsync(SelfVersionInfoDto? selfVersion = null, Dictionary<string, string?>? settings = null)
     {
-        _host = new TestHost(selfVersion: selfVersion ?? new SelfVersionInfoDto("1.0.0", "0.1.0", "http://127.0.0.1/setup.exe"), app: true);
+        _host = new TestHost(settings, selfVersion ?? new SelfVersionInfoDto("1.0.0", "0.1.0", "http://127.0.0.1/setup.exe"), app: true);
         await _host.Host.StartAsync();
         _main = _host.Get<MainViewModel>();
         await _main.Started;
@@ -137,5 +137,29 @@ public class AppTests : IDisposable
         await activation.ActivateCommand.ExecuteAsync(null);
         await DeploymentTests.WaitUntil(() => main.OpenedDialog is ErrorDialogViewModel);
         Assert.Contains("refused", ((ErrorDialogViewModel)main.OpenedDialog!).Message);
+    }
+
+    [Fact]
+    public async Task Deployment_bars_show_progress_and_cancel_all_stops_it()
+    {
+        var (host, main) = await StartAsync(settings: new() { ["ProductBackend:MaximumBytesPerSecond"] = "100" });
+        var active = main.ProductActiveDeployment;
+        var global = main.ProductGlobalDeployment;
+        main.ProductCatalog.Cards.Single(c => c.Code == "green-house").SelectCommand.Execute(null);
+        main.ProductDetails.DeployCommand.Execute(null);
+        var dialog = (ProductDeploymentDialogViewModel)main.OpenedDialog!;
+        dialog.SelectedPath = "relative";
+        dialog.ConfirmCommand.Execute(null);
+        Assert.Contains("not a full path", dialog.ErrorMessage);
+        dialog.SelectedPath = host.PathOf("GreenHouse");
+        dialog.ConfirmCommand.Execute(null);
+
+        await DeploymentTests.WaitUntil(() => active.IsActive && active.IsBytesVisible && active.ProcessedBytes > 0);
+        Assert.Equal((1, true), (global.DownloadingCount, global.IsDownloading));
+        Assert.True(main.ProductDetails.IsDeploying);
+        global.CancelAllCommand.Execute(null);
+
+        await DeploymentTests.WaitUntil(() => !active.IsActive && !global.IsDownloading && !main.ProductDetails.IsDeploying);
+        Assert.False(main.ProductDetails.IsInstalled);
     }
 }

@@ -43,4 +43,23 @@ public class HostTests
         Assert.True(result.Status.IsError());
         Assert.Equal(ProductLaunchStatus.InfoNotFound, (await launch.Launch("animal-atlas")).Status);
     }
+
+    [Fact]
+    public async Task Mock_mode_reads_the_catalog_and_packages_shipped_under_mock()
+    {
+        using var host = new TestHost(new()
+        {
+            ["Backend:Mode"] = "Mock",
+            ["ProductBackend:DownloaderMode"] = "Mock",
+        });
+        Directory.CreateDirectory(host.PathOf("Downloads"));
+        File.Copy("mock/packages/mock-zoo-1.0.0.zip", host.PathOf("Downloads/mock-zoo-1.0.0.zip"));
+
+        var remoteInfos = await host.Get<Core.Product.Repositories.IProductRemoteInfoRepository>().FetchAllAsync();
+        Assert.Equal(["mock-garden", "mock-zoo"], remoteInfos.Select(r => r.Code).Order());
+        var (download, installation, _) = await host.DeployAsync(m => m.Enqueue(host.PathOf("MockZoo"), remoteInfos.Single(r => r.Code == "mock-zoo")));
+
+        Assert.Equal((ProductDownloadStatus.Succeeded, ProductInstallationStatus.Succeeded), (download, installation));
+        Assert.True(File.Exists(host.PathOf("MockZoo/MockZoo.exe")));
+    }
 }
