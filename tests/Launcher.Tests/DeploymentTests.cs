@@ -16,10 +16,19 @@ public class DeploymentTests
         var remoteInfo = await host.RemoteInfoAsync("animal-atlas");
         var destination = host.PathOf("AnimalAtlas");
 
-        var (download, installation, handle) = await host.DeployAsync(m => m.Enqueue(destination, remoteInfo));
+        var statuses = new List<ProductInstallationStatus>();
+
+        var (download, installation, handle) = await host.DeployAsync(m =>
+        {
+            var deployment = m.Enqueue(destination, remoteInfo);
+            deployment.Installation.Status.Subscribe(statuses.Add);
+            return deployment;
+        });
 
         Assert.Equal(ProductDownloadStatus.Succeeded, download);
         Assert.Equal(ProductInstallationStatus.Succeeded, installation);
+        Assert.Equal([ProductInstallationStatus.Idle, ProductInstallationStatus.Preparing, ProductInstallationStatus.Installing,
+            ProductInstallationStatus.Finalizing, ProductInstallationStatus.Succeeded], statuses);
         Assert.True(File.Exists(Path.Combine(destination, "AnimalAtlas.exe")));
         var installed = Assert.Single(await host.Get<IProductInstalledInfoRepository>().CollectAllAsync());
         Assert.Equal(("animal-atlas", "AnimalAtlas", "1.2.0"), (installed.Code, installed.Name, installed.Version.ToString()));
