@@ -130,6 +130,13 @@ public class AppTests : IDisposable
         image.NextCommand.Execute(null);
         Assert.Equal((2, false), (image.Index, image.HasNext));
 
+        main.ProductDetails.ResolveInstallationCommand.Execute(null);
+        var find = Assert.IsType<ProductInstallationResolveDialogViewModel>(main.OpenedDialog);
+        find.SelectedPath = Directory.CreateDirectory(host.PathOf("Empty")).FullName;
+        await find.ChooseCommand.ExecuteAsync(null);
+        Assert.Equal("the folder has no program.", find.ErrorMessage);
+        Assert.Same(find, main.OpenedDialog);
+
         main.ProductDetails.ActivateCommand.Execute(null);
         var activation = Assert.IsType<LicenseActivationDialogViewModel>(main.OpenedDialog);
         Assert.False(activation.ActivateCommand.CanExecute(null));
