@@ -102,6 +102,12 @@ public class AppTests : IDisposable
         dialog.ConfirmCommand.Execute(null);
         Assert.Null(main.OpenedDialog);
         await DeploymentTests.WaitUntil(() => details.IsInstalled && !details.IsDeploying);
+        File.WriteAllText(host.PathOf("AnimalAtlas/build_manifest.json"), JsonSerializer.Serialize(new ProductBuildManifest("animal-atlas", "1.0.0")));
+        await main.ProductFilters.ResetCommand.ExecuteAsync(null);
+        await DeploymentTests.WaitUntil(() => card.HasUpdate);
+        details.UpdateCommand.Execute(null);
+        await DeploymentTests.WaitUntil(() => !card.HasUpdate && !details.IsDeploying);
+        Assert.Contains("1.2.0", File.ReadAllText(host.PathOf("AnimalAtlas/build_manifest.json")));
 
         main.ProductCatalog.ClearSelectedCardCommand.Execute(null);
         Assert.False(details.IsProductDetailsOpened);
