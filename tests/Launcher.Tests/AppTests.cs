@@ -40,6 +40,7 @@ public class AppTests : IDisposable
         var (host, main) = await StartAsync();
         var remoteInfo = await host.RemoteInfoAsync("cell-lab");
         var (_, _, installed) = await host.DeployAsync(m => m.Enqueue(host.PathOf("CellLab"), remoteInfo));
+        await DeploymentTests.WaitUntil(() => main.ProductCatalog.Cards.Single(c => c.Code == "cell-lab").Model.InstalledInfo.Value != null);
         File.WriteAllText(Path.Combine(host.PathOf("CellLab"), "build_manifest.json"), JsonSerializer.Serialize(new ProductBuildManifest("cell-lab", "1.5.0")));
         var local = Directory.CreateDirectory(host.PathOf("Old")).FullName;
         File.WriteAllText(Path.Combine(local, "OldTool.exe"), "exe");
