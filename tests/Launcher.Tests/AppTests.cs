@@ -34,6 +34,12 @@ public class AppTests : IDisposable
 
     private static IEnumerable<string> Codes(MainViewModel main) => main.ProductCatalog.Cards.Select(c => c.Code);
 
+    private static async Task<ProductCardViewModel> CardAsync(MainViewModel main, string code)
+    {
+        await DeploymentTests.WaitUntil(() => main.ProductCatalog.Cards.Any(c => c.Code == code));
+        return main.ProductCatalog.Cards.ToArray().Single(c => c.Code == code);
+    }
+
     [Fact]
     public async Task Catalog_joins_remote_and_installed_products_by_code()
     {
@@ -50,11 +56,11 @@ public class AppTests : IDisposable
         await main.ProductFilters.ResetCommand.ExecuteAsync(null);
         await DeploymentTests.WaitUntil(() => main.ProductCatalog.Cards.Count == 4);
 
-        var cellLab = main.ProductCatalog.Cards.Single(c => c.Code == "cell-lab");
+        var cellLab = await CardAsync(main, "cell-lab");
         await DeploymentTests.WaitUntil(() => cellLab.HasUpdate);
         Assert.Equal(("Cell Lab", false), (cellLab.Name, cellLab.HasAccess));
-        Assert.Equal("OldTool", main.ProductCatalog.Cards.Single(c => c.Code == "old-tool").Name);
-        Assert.False(main.IsLoading);
+        Assert.Equal("OldTool", (await CardAsync(main, "old-tool")).Name);
+        await DeploymentTests.WaitUntil(() => !main.IsLoading);
         Assert.NotNull(installed.Result);
     }
 
@@ -88,7 +94,7 @@ public class AppTests : IDisposable
     {
         var (host, main) = await StartAsync();
         var details = main.ProductDetails;
-        var card = main.ProductCatalog.Cards.Single(c => c.Code == "animal-atlas");
+        var card = await CardAsync(main, "animal-atlas");
 
         card.SelectCommand.Execute(null);
         Assert.True(details.IsProductDetailsOpened);
@@ -130,7 +136,7 @@ public class AppTests : IDisposable
         support.CloseCommand.Execute(null);
         Assert.False(main.IsDialogOpened);
 
-        main.ProductCatalog.Cards.Single(c => c.Code == "animal-atlas").SelectCommand.Execute(null);
+        (await CardAsync(main, "animal-atlas")).SelectCommand.Execute(null);
         main.ProductDetails.OpenImageCommand.Execute(main.ProductDetails.Screenshots[0]);
         var image = Assert.IsType<ImageDialogViewModel>(main.OpenedDialog);
         Assert.Equal((1, true, true), (image.Index, image.HasPrevious, image.HasNext));
@@ -159,7 +165,7 @@ public class AppTests : IDisposable
         var (host, main) = await StartAsync(settings: new() { ["ProductBackend:MaximumBytesPerSecond"] = "100" });
         var active = main.ProductActiveDeployment;
         var global = main.ProductGlobalDeployment;
-        main.ProductCatalog.Cards.Single(c => c.Code == "green-house").SelectCommand.Execute(null);
+        (await CardAsync(main, "green-house")).SelectCommand.Execute(null);
         main.ProductDetails.DeployCommand.Execute(null);
         var dialog = (ProductDeploymentDialogViewModel)main.OpenedDialog!;
         dialog.SelectedPath = "relative";

@@ -161,13 +161,23 @@ public class DeploymentTests
         Assert.Equal(("cell-lab", "2.0.0"), (installed.Code, installed.Version.ToString()));
     }
 
+    /// <summary>
+    /// Waits up to 10 s for a condition on state that other threads update (off the UI thread, the
+    /// view models' main-thread scheduler runs elsewhere), retrying while a collection changes under it.
+    /// </summary>
     internal static async Task WaitUntil(Func<bool> condition)
     {
-        for (var i = 0; i < 200 && !condition(); i++)
+        bool Holds()
+        {
+            try { return condition(); }
+            catch (InvalidOperationException) { return false; }
+        }
+
+        for (var i = 0; i < 200 && !Holds(); i++)
         {
             await Task.Delay(50);
         }
 
-        Assert.True(condition());
+        Assert.True(Holds());
     }
 }

@@ -1,6 +1,6 @@
-using System.ComponentModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Launcher.Core.Product.Services;
+using ReactiveUI;
 
 namespace Launcher.App.ViewModels;
 
@@ -18,7 +18,7 @@ public sealed partial class ProductCatalogPlaceholderViewModel : ObservableObjec
         {
             if (e.PropertyName == nameof(ProductCatalogViewModel.IsVisible)) Update();
         };
-        modelManager.IsFetching.Subscribe(_ => Avalonia.Threading.Dispatcher.UIThread.Post(Update));
+        modelManager.IsFetching.ObserveOn(RxSchedulers.MainThreadScheduler).Subscribe(_ => Update());
     }
 
     public string Title => "ProductCatalogPlaceholderTitle";
