@@ -8,7 +8,7 @@ namespace Launcher.Core;
 /// </summary>
 public class UrlOpener(ILogger<UrlOpener> logger)
 {
-    public virtual void Open(string url)
+    public void Open(string url)
     {
         try
         {

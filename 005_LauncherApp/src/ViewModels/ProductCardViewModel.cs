@@ -53,8 +53,6 @@ public sealed partial class ProductCardViewModel : ObservableObject, IDisposable
     /// </summary>
     public IObservable<Unit> Changed { get; }
 
-    public ProductCategory Category => (Model.RemoteInfo.Value?.Categories ?? ProductCategories.None).ToFirstCategory();
-
     public bool IsInCategory(ProductCategory category) =>
         category == ProductCategory.Unknown ||
         (Model.RemoteInfo.Value?.Categories ?? ProductCategories.None).HasFlag(ProductCategoriesUtils.FromCategory(category));

@@ -36,7 +36,7 @@ public sealed class ProductAssetMediator(
 
     private async Task<int> CacheAllAsync()
     {
-        var remoteInfos = modelManager.Items.Select(i => i.RemoteInfo.Value).Where(r => r != null).ToList();
+        var remoteInfos = modelManager.Items.ToArray().Select(i => i.RemoteInfo.Value).Where(r => r != null).ToList();
         foreach (var remoteInfo in remoteInfos)
         {
             try
