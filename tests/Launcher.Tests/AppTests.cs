@@ -103,8 +103,18 @@ public class AppTests : IDisposable
         Assert.Equal(2, details.Screenshots.Count);
         Assert.Contains("**animals**", details.Description);
 
+        File.WriteAllText(host.PathOf("File"), "not a folder");
         details.DeployCommand.Execute(null);
         var dialog = Assert.IsType<ProductDeploymentDialogViewModel>(main.OpenedDialog);
+        dialog.SelectedPath = host.PathOf("File/AnimalAtlas");
+        dialog.ConfirmCommand.Execute(null);
+        await DeploymentTests.WaitUntil(() => main.OpenedDialog is ErrorDialogViewModel && !details.IsDeploying);
+        var error = (ErrorDialogViewModel)main.OpenedDialog!;
+        Assert.StartsWith("The installation failed: ", error.Message);
+        Assert.False(details.IsInstalled);
+
+        details.DeployCommand.Execute(null);
+        dialog = Assert.IsType<ProductDeploymentDialogViewModel>(main.OpenedDialog);
         dialog.SelectedPath = host.PathOf("AnimalAtlas");
         dialog.ConfirmCommand.Execute(null);
         Assert.Null(main.OpenedDialog);

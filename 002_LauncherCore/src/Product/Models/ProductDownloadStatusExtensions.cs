@@ -9,6 +9,7 @@ namespace Launcher.Core.Product.Models
 
         public static bool IsDiskError(this ProductDownloadStatus value) => value is
             ProductDownloadStatus.DiskFull or
+            ProductDownloadStatus.IOSharingOrLockViolation or
             ProductDownloadStatus.IOAccessDenied;
 
         public static bool IsNetError(this ProductDownloadStatus value) =>
@@ -16,6 +17,7 @@ namespace Launcher.Core.Product.Models
 
         public static bool IsError(this ProductDownloadStatus value) => value is
             ProductDownloadStatus.WrongChecksum or
+            ProductDownloadStatus.HttpRangeNotSatisfiable or
             ProductDownloadStatus.UnknownException ||
             value.IsDiskError() ||
             value.IsNetError();

@@ -9,10 +9,15 @@ namespace Launcher.Core.Product.Models
 
         public static bool IsError(this ProductInstallationStatus value) => value is
             ProductInstallationStatus.PathInvalid or
-            ProductInstallationStatus.Unresolved ||
+            ProductInstallationStatus.Unresolved or
+            ProductInstallationStatus.UnknownException ||
             value.IsDiskError();
 
         public static bool IsDiskError(this ProductInstallationStatus value) => value is
-            ProductInstallationStatus.AccessDenied;
+            ProductInstallationStatus.DiskFull or
+            ProductInstallationStatus.SharingOrLockViolation or
+            ProductInstallationStatus.AccessDenied or
+            ProductInstallationStatus.DiskNotFound or
+            ProductInstallationStatus.DiskNotReady;
     }
 }
