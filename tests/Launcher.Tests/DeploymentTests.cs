@@ -1,3 +1,4 @@
+using System.Reactive.Linq;
 using System.Text.Json;
 using Launcher.Core.Product.Models;
 using Launcher.Core.Product.Repositories;
@@ -114,6 +115,16 @@ public class DeploymentTests
             JsonSerializer.Serialize(new ProductBuildManifest("animal-atlas", "1.0.0")));
         var old = Assert.Single(await host.Get<IProductInstalledInfoRepository>().CollectAllAsync());
         Assert.Equal(ProductUpdateMode.Soft, old.DefineMode(remoteInfo));
+        using var cancel = new CancellationTokenSource();
+        var (_, cancelled, _) = await host.DeployAsync(m =>
+        {
+            var deployment = m.Enqueue(manifest, remoteInfo, cancel.Token);
+            deployment.Installation.Status.Where(s => s == ProductInstallationStatus.Installing).Subscribe(_ => cancel.Cancel());
+            return deployment;
+        });
+        Assert.Equal(ProductInstallationStatus.Cancelled, cancelled);
+        Assert.True(File.Exists(Path.Combine(destination, "AnimalAtlas.exe")));
+        Assert.Single(await host.Get<IProductInstalledInfoRepository>().CollectAllAsync());
 
         var (_, installation, _) = await host.DeployAsync(m => m.Enqueue(manifest, remoteInfo));
 

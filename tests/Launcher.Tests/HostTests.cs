@@ -47,10 +47,12 @@ public class HostTests
     [Fact]
     public async Task Mock_mode_reads_the_catalog_and_packages_shipped_under_mock()
     {
+        var cache = $"cache-{Guid.NewGuid():N}"; // relative, as in the shipped settings
         using var host = new TestHost(new()
         {
             ["Backend:Mode"] = "Mock",
             ["ProductBackend:DownloaderMode"] = "Mock",
+            ["ProductStorage:CacheRootPath"] = cache,
         });
         Directory.CreateDirectory(host.PathOf("Downloads"));
         File.Copy("mock/packages/mock-zoo-1.0.0.zip", host.PathOf("Downloads/mock-zoo-1.0.0.zip"));
@@ -61,5 +63,11 @@ public class HostTests
 
         Assert.Equal((ProductDownloadStatus.Succeeded, ProductInstallationStatus.Succeeded), (download, installation));
         Assert.True(File.Exists(host.PathOf("MockZoo/MockZoo.exe")));
+        File.Copy("mock/images/placeholder.png", host.PathOf("icon.PNG"));
+        await host.Get<Core.Product.IProductAssetStore>().CacheAsync(remoteInfos.Single(r => r.Code == "mock-zoo") with { IconUrl = host.PathOf("icon.PNG") });
+        var assets = Assert.Single(await host.Get<Core.Product.Repositories.IProductInstalledInfoRepository>().CollectAllAsync()).Assets.Value;
+        Directory.Delete(cache, true);
+        Assert.EndsWith("icon.PNG", assets.IconPath);
+        Assert.Equal(2, assets.ScreenshotPaths.Count);
     }
 }

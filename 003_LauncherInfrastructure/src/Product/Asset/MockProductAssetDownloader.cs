@@ -12,12 +12,12 @@ public class MockProductAssetDownloader : IProductAssetDownloader
 	}
 
 	public Task<(string Icon, IReadOnlyList<string> Screenshots)> LoadImagesAsync(
-		string productCode,
+		string destPath,
 		string iconUrl,
 		IReadOnlyList<string> screenshotUrls,
 		CancellationToken cancellationToken = default)
 	{
-		var productRootPath = GetProductRootPath(productCode);
+		var productRootPath = destPath;
 		Directory.CreateDirectory(productRootPath);
 
 		var iconPath = CopyFile(iconUrl, Path.Combine(productRootPath, "icon"));

@@ -29,6 +29,8 @@ public sealed class ProductAssetStore : IProductAssetStore
 		_logger.LogInformation("Caching assets: {ProductCode}", remoteInfo.Code);
 
 		var rootPath = GetProductRootPath(remoteInfo.Code);
+		if (Directory.Exists(rootPath))
+			Directory.Delete(rootPath, true);
 		Directory.CreateDirectory(rootPath);
 
 		var productCode = remoteInfo.Code;
@@ -71,7 +73,7 @@ public sealed class ProductAssetStore : IProductAssetStore
 			foreach (var filePath in Directory.EnumerateFiles(rootPath, "*.*", SearchOption.TopDirectoryOnly))
 			{
 				var ext = Path.GetExtension(filePath);
-				if (!IMAGE_EXTENSIONS.Contains(ext))
+				if (!IMAGE_EXTENSIONS.Contains(ext, StringComparer.OrdinalIgnoreCase))
 					continue;
 
 				var name = Path.GetFileNameWithoutExtension(filePath);
@@ -130,7 +132,7 @@ public sealed class ProductAssetStore : IProductAssetStore
 	private readonly IProductAssetDownloader _assetDownloader;
 	private readonly ILogger<ProductAssetStore> _logger;
 
-	private static readonly string[] IMAGE_EXTENSIONS = [".png", ".jpg", ".webp"];
+	private static readonly string[] IMAGE_EXTENSIONS = [".png", ".jpg", ".jpeg", ".webp"];
 
 	private static readonly JsonSerializerOptions SERIALIZER_OPTIONS = new(JsonSerializerDefaults.Web)
 	{

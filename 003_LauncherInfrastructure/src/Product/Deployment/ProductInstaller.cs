@@ -94,8 +94,13 @@ namespace Launcher.Infrastructure.Product.Deployment {
                 return;
             }
 
-            if (Directory.Exists(manifest.RootPath)) {
-                Directory.Delete(manifest.RootPath, true);
+            try {
+                if (Directory.Exists(manifest.RootPath)) {
+                    Directory.Delete(manifest.RootPath, true);
+                }
+            } catch {
+                await _manifestStore.AddAsync(manifest, cancellationToken);
+                throw;
             }
 
             _uninstalled.OnNext(productCode);
@@ -155,7 +160,7 @@ namespace Launcher.Infrastructure.Product.Deployment {
 
                 return true;
             } catch (Exception e) {
-                HandleExtractException(e, handle, destinationPath);
+                HandleExtractException(e, handle, tmpPath);
                 return false;
             } finally {
                 DeleteDirectoryRecursiveIfExists(tmpPath);

@@ -24,7 +24,7 @@ public sealed class ProductRemoteInfoRepository : IProductRemoteInfoRepository
         IReadOnlyList<ProductRemoteInfoDto> dtos = await _remoteInfoApi.FetchAllAsync(cancellationToken);
         List<ProductRemoteInfo> productInfos = new();
 
-        foreach (ProductRemoteInfoDto dto in dtos)
+        foreach (ProductRemoteInfoDto dto in dtos ?? [])
         {
             if (TryMapDtoToDomain(dto, out ProductRemoteInfo? productInfo))
             {

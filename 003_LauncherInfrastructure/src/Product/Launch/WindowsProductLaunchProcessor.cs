@@ -83,7 +83,8 @@ public class WindowsProductLaunchProcessor : IProductLaunchProcessor
 
     public bool IsLaunched(string path)
     {
-        return FindProcess(path) != null;
+        using var process = FindProcess(path);
+        return process != null;
     }
 
     private Process? FindProcess(string path)
@@ -100,6 +101,10 @@ public class WindowsProductLaunchProcessor : IProductLaunchProcessor
                 // cannot open, and those are skipped.
                 if (string.Equals(process.MainModule?.FileName, path, StringComparison.OrdinalIgnoreCase))
                 {
+                    foreach (var other in processes.SkipWhile(p => p != process).Skip(1))
+                    {
+                        other.Dispose();
+                    }
                     return process;
                 }
             }
