@@ -8,6 +8,8 @@ namespace Launcher.Core.Product.Models
             ProductLaunchStatus.ExecutorNotFound or
             ProductLaunchStatus.BadExecutor or
             ProductLaunchStatus.ProcessNotStarted or
+            ProductLaunchStatus.LicensePathUnresolved or
+            ProductLaunchStatus.AccessDenied or
             ProductLaunchStatus.UnknownError or
             ProductLaunchStatus.UpdateForced;
     }

@@ -136,6 +136,10 @@ public sealed class ProductDeploymentManager : IDisposable
 				lock (_lock)
 				{
 					handle = _queueSource.Items.FirstOrDefault();
+					if (handle == null)
+					{
+						_status.Value = StatusType.Idle;
+					}
 				}
 				if (handle == null)
 				{
@@ -147,13 +151,13 @@ public sealed class ProductDeploymentManager : IDisposable
 		catch (Exception exception)
 		{
 			_logger.LogCritical(exception, "Run tasks error");
-		}
-		finally
-		{
 			lock (_lock)
 			{
 				_status.Value = StatusType.Idle;
 			}
+		}
+		finally
+		{
 			_logger.LogInformation("Finished loop");
 		}
 	}
@@ -190,7 +194,7 @@ public sealed class ProductDeploymentManager : IDisposable
 		catch (Exception ex)
 		{
 			_logger.LogCritical(ex, "Run task exception: code={Code}, destPath={DestPath}", handle.RemoteInfo.Code, handle.DestinationPath);
-			if (handle.Installation.Status.Value != ProductInstallationStatus.Succeeded)
+			if (handle.Download.Status.Value == ProductDownloadStatus.Succeeded)
 			{
 				handle.Installation.Failed(ProductInstallationStatus.UnknownException, ex.Message);
 			}

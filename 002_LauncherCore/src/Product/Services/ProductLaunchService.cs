@@ -17,6 +17,7 @@ public class ProductLaunchService
     private readonly IProductHandshakeServer _handshakeServer;
     private readonly ILogger _logger;
     private int _counter;
+    private readonly object _counterLock = new();
 
     private readonly Subject<ProductLaunchResult> _launchFinished = new();
     private readonly ReactivePropertySlim<bool> _isLaunching = new(false);
@@ -47,8 +48,11 @@ public class ProductLaunchService
         CancellationToken cancellationToken = default
     )
     {
-        Interlocked.Increment(ref _counter);
-        _isLaunching.Value = true;
+        lock (_counterLock)
+        {
+            Interlocked.Increment(ref _counter);
+            _isLaunching.Value = true;
+        }
 
         ProductLaunchResult? result = null;
         try
@@ -122,9 +126,12 @@ public class ProductLaunchService
         }
         finally
         {
-            if (Interlocked.Decrement(ref _counter) == 0)
+            lock (_counterLock)
             {
-                _isLaunching.Value = false;
+                if (Interlocked.Decrement(ref _counter) == 0)
+                {
+                    _isLaunching.Value = false;
+                }
             }
 
             if (result is not null)
