@@ -84,7 +84,7 @@ public partial class MainWindow : Window
 
     private void OnMenuBarPointerReleased(object? sender, PointerReleasedEventArgs e)
     {
-        if (_draggingTouchPointerId == null)
+        if (e.Pointer.Id != _draggingTouchPointerId)
         {
             return;
         }
