@@ -7,7 +7,7 @@ using Avalonia.Media;
 namespace CompiledAvaloniaXaml {
     [EditorBrowsable(EditorBrowsableState.Never)]
     public partial class StylesLoader {
-        private partial class XamlClosure_2 {
+        private partial class BrushFactory {
             private static readonly RelativePoint DiagonalStart = new RelativePoint(0, 0, RelativeUnit.Relative);
             private static readonly RelativePoint AccentStart = new RelativePoint(0.3, 0, RelativeUnit.Relative);
             private static readonly RelativePoint DiagonalEnd = new RelativePoint(1, 1, RelativeUnit.Relative);
