@@ -1,5 +1,6 @@
 using System.IO;
 using System.Reactive.Subjects;
+using Launcher.Core;
 using Launcher.Core.Product.Models;
 using Launcher.Core.Product.Services;
 using Microsoft.Extensions.Logging;
@@ -21,12 +22,6 @@ namespace Launcher.Infrastructure.Product.Deployment {
         ProductInstallationResolver resolver,
         ILogger<ProductInstaller> logger
     ): IProductInstaller {
-        private const int AccessDeniedHResult = unchecked((int)0x80070005);
-        private const int SharingViolationHResult = unchecked((int)0x80070020);
-        private const int LockViolationHResult = unchecked((int)0x80070021);
-        private const int HandleDiskFullHResult = unchecked((int)0x80070027);
-        private const int DiskFullHResult = unchecked((int)0x80070070);
-
         private readonly Subject<ProductInstallationHandle> _installed = new();
         private readonly ProductInstallationManifestStore _manifestStore = manifestStore;
         private readonly IProductDestPathValidator _destPathValidator = destPathValidator;
@@ -188,15 +183,15 @@ namespace Launcher.Infrastructure.Product.Deployment {
             return true;
         }
 
-        private void HandleExtractException(Exception e, ProductInstallationHandle handle, string destinationPath) {
-            DeleteDirectoryRecursiveIfExists(destinationPath);
+        private void HandleExtractException(Exception e, ProductInstallationHandle handle, string tmpPath) {
+            DeleteDirectoryRecursiveIfExists(tmpPath);
             switch (e) {
                 // Operation cancelled
                 case OperationCanceledException:
                     handle.Cancelled();
                     break;
                 // Access denied
-                case UnauthorizedAccessException when e.HResult == AccessDeniedHResult:
+                case UnauthorizedAccessException when e.HResult == WindowsErrorCodes.ACCESS_DENIED:
                     _logger.LogDebug("Access denied on extracting");
                     handle.Failed(ProductInstallationStatus.AccessDenied);
                     break;
@@ -205,12 +200,12 @@ namespace Launcher.Infrastructure.Product.Deployment {
                     handle.Failed(ProductInstallationStatus.AccessDenied, e.Message);
                     break;
                 // Sharing or lock violation
-                case IOException when e.HResult is SharingViolationHResult or LockViolationHResult:
+                case IOException when e.HResult is WindowsErrorCodes.SHARING_VIOLATION or WindowsErrorCodes.LOCK_VIOLATION:
                     _logger.LogDebug(e, "Sharing or lock violation on extracting");
                     handle.Failed(ProductInstallationStatus.SharingOrLockViolation);
                     break;
                 // Disk full
-                case IOException when e.HResult is HandleDiskFullHResult or DiskFullHResult:
+                case IOException when e.HResult is WindowsErrorCodes.HANDLE_DISK_FULL or WindowsErrorCodes.DISK_FULL:
                     _logger.LogDebug(e, "Disk is full on extracting");
                     handle.Failed(ProductInstallationStatus.DiskFull);
                     break;

@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Net;
 using Downloader;
+using Launcher.Core;
 using Launcher.Core.Net;
 using Launcher.Core.Product.Models;
 using Launcher.Core.Product.Services;
@@ -187,7 +188,7 @@ public sealed partial class RealProductDownloader : IProductDownloader
 
 			case UnauthorizedAccessException:
 				// 0x80070005 error: "Access is denied"
-				if (ex.HResult is unchecked((int)0x80070005))
+				if (ex.HResult is WindowsErrorCodes.ACCESS_DENIED)
 				{
 					_logger.LogDebug(ex, "Access denied on downloading");
 					handle.Failed(ProductDownloadStatus.IOAccessDenied);
@@ -203,14 +204,14 @@ public sealed partial class RealProductDownloader : IProductDownloader
 				{
 					// 0x80070020 error: "Sharing or lock violation on downloading"
 					// 0x80070021 error: "Lock violation on downloading"
-					case unchecked((int)0x80070020) or unchecked((int)0x80070021):
+					case WindowsErrorCodes.SHARING_VIOLATION or WindowsErrorCodes.LOCK_VIOLATION:
 						_logger.LogDebug(ex, "Sharing or lock violation on downloading");
 						handle.Failed(ProductDownloadStatus.IOSharingOrLockViolation);
 						return;
 
 					// 0x80070070 error: "There is not enough space on the disk" => disk is full
 					// 0x80070027 error: "The disk is full" => disk is full
-					case unchecked((int)0x80070070) or unchecked((int)0x80070027):
+					case WindowsErrorCodes.DISK_FULL or WindowsErrorCodes.HANDLE_DISK_FULL:
 						_logger.LogDebug(ex, "Disk is full on downloading");
 						handle.Failed(ProductDownloadStatus.DiskFull);
 						return;
