@@ -48,7 +48,7 @@ public sealed partial class ProductActiveDeploymentViewModel : ObservableObject,
 
     private static IObservable<HandleValues> ToHandleValuesObservable(ProductDeploymentHandle? handle)
     {
-        // With no active handle, a single all-zero value with status None resets the view to
+        // With no active handle, a single all-zero value with status Idle resets the view to
         // inactive.
         if (handle is null)
         {
@@ -132,7 +132,7 @@ public sealed partial class ProductActiveDeploymentViewModel : ObservableObject,
 
     private static string GetStatusKey(ProductDownloadStatus downloadStatus, ProductInstallationStatus installationStatus)
     {
-        // Download status is checked first, so Downloading or Verifying wins over any installation
+        // Download status is checked first, so Downloading or VerifyingChecksum wins over any installation
         // status.
         return downloadStatus switch
         {

@@ -77,8 +77,8 @@ public partial class MainWindow : Window
         var deltaX = (int)(touchPosition.X - _startTouchPosition.X);
         var deltaY = (int)(touchPosition.Y - _startTouchPosition.Y);
         Position = new PixelPoint(
-            (int)(_startWindowPosition.X + deltaX),
-            (int)(_startWindowPosition.Y + deltaY)
+            _startWindowPosition.X + deltaX,
+            _startWindowPosition.Y + deltaY
         );
     }
 

@@ -4,7 +4,7 @@ namespace Launcher.Core.Product;
 
 public interface IProductAssetStore
 {
-    IObservable<(string Code, ProductAssets Product)> Cached { get; }
+    IObservable<(string Code, ProductAssets Assets)> Cached { get; }
     
     Task<ProductAssets> CacheAsync(
         ProductRemoteInfo remoteInfo,

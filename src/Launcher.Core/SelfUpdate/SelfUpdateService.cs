@@ -19,7 +19,7 @@ public sealed class SelfUpdateService
 
 	public async Task<SelfUpdateDecision> CheckAsync(CancellationToken cancellationToken = default)
 	{
-		SelfUpdateDecision decision = new SelfUpdateDecision(SelfUpdateMode.None, (SelfVersionInfo?)null);
+		SelfUpdateDecision decision = new SelfUpdateDecision(SelfUpdateMode.None, null);
 		try
 		{
 			string? currentStr = Assembly.GetEntryAssembly()?.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion;
@@ -31,11 +31,11 @@ public sealed class SelfUpdateService
 		{
 			_logger.LogDebug(ex, "Cancelled");
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			if (!NetErrorHandler.TryHandle(ex2, _logger, out NetError _))
+			if (!NetErrorHandler.TryHandle(ex, _logger, out NetError _))
 			{
-				_logger.LogCritical(ex2, "Unknown exception");
+				_logger.LogCritical(ex, "Unknown exception");
 			}
 		}
 		return decision;

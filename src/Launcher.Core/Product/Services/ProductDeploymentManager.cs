@@ -213,12 +213,12 @@ public sealed class ProductDeploymentManager : IDisposable
 
 	private void RemoveAndDisposeHandle(ProductDeploymentHandle handle)
 	{
-		bool flag;
+		bool removed;
 		lock (_lock)
 		{
-			flag = _queueSource.Remove(handle);
+			removed = _queueSource.Remove(handle);
 		}
-		if (flag)
+		if (removed)
 		{
 			handle.Dispose();
 		}

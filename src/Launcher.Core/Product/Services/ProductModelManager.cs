@@ -63,7 +63,7 @@ public sealed class ProductModelManager : IDisposable
         deploymentManager.QueueChanged.Subscribe(OnDeploymentQueueChanged).DisposeWith(_disposables);
         licenseService.ValidationFinished.Subscribe(OnLicenseValidationFinished).DisposeWith(_disposables);
         licenseService.ActivationFinished.Subscribe(OnLicenseActivationFinished).DisposeWith(_disposables);
-        assetStore.Cached.Subscribe(x => { RefreshAssets(x.Code, x.Product); }).DisposeWith(_disposables);
+        assetStore.Cached.Subscribe(x => { RefreshAssets(x.Code, x.Assets); }).DisposeWith(_disposables);
         installer.Installed.SelectMany(OnInstalledOrUpdatedAsync).Subscribe().DisposeWith(_disposables);
         installer.Resolved.SelectMany(OnResolvedAsync).Subscribe().DisposeWith(_disposables);
         installer.Updated.SelectMany(OnInstalledOrUpdatedAsync).Subscribe().DisposeWith(_disposables);
@@ -360,18 +360,18 @@ public sealed class ProductModelManager : IDisposable
                     {
                         foreach (var handle in change.Range)
                         {
-                            var item2 = GetOrCreateInternal(handle.RemoteInfo.Code);
-                            item2.DeploymentHandle.Value = handle;
+                            var item = GetOrCreateInternal(handle.RemoteInfo.Code);
+                            item.DeploymentHandle.Value = handle;
                         }
 
                         break;
                     }
                     case ListChangeReason.Remove:
                     {
-                        var item1 = GetInternal(change.Item.Current.RemoteInfo.Code);
-                        if (item1 != null)
+                        var item = GetInternal(change.Item.Current.RemoteInfo.Code);
+                        if (item != null)
                         {
-                            item1.DeploymentHandle.Value = null;
+                            item.DeploymentHandle.Value = null;
                         }
 
                         break;

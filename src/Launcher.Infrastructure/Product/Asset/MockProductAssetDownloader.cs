@@ -17,12 +17,11 @@ public class MockProductAssetDownloader : IProductAssetDownloader
 		IReadOnlyList<string> screenshotUrls,
 		CancellationToken cancellationToken = default)
 	{
-		var productRootPath = destPath;
-		Directory.CreateDirectory(productRootPath);
+		Directory.CreateDirectory(destPath);
 
-		var iconPath = CopyFile(iconUrl, Path.Combine(productRootPath, "icon"));
+		var iconPath = CopyFile(iconUrl, Path.Combine(destPath, "icon"));
 		var screenshotPaths = screenshotUrls
-			.Select((u, i) => CopyFile(u, Path.Combine(productRootPath, $"screenshot_{i}")))
+			.Select((u, i) => CopyFile(u, Path.Combine(destPath, $"screenshot_{i}")))
 			.ToArray();
 
 		return Task.FromResult((iconPath, (IReadOnlyList<string>)screenshotPaths));

@@ -21,7 +21,7 @@ public sealed class ProductAssetStore : IProductAssetStore
 		_logger = logger;
 	}
 
-	public IObservable<(string Code, ProductAssets Product)> Cached => _cached;
+	public IObservable<(string Code, ProductAssets Assets)> Cached => _cached;
 
 	public async Task<ProductAssets> CacheAsync(ProductRemoteInfo remoteInfo,
 		CancellationToken cancellationToken = default)

@@ -24,8 +24,6 @@ public class ProductBuildManifestLocator
         }
 
         string json = File.ReadAllText(buildManifestPath);
-        ProductBuildManifest? buildManifest = JsonSerializer.Deserialize<ProductBuildManifest>(json);
-
-        return buildManifest;
+        return JsonSerializer.Deserialize<ProductBuildManifest>(json);
     }
 }

@@ -27,8 +27,8 @@ public sealed class ProductInstallationManifestStore
             return new List<ProductInstallationManifest>();
         }
 
-        string vaultJson = await File.ReadAllTextAsync(manifestPath, cancellationToken);
-        List<ProductInstallationManifest>? installedManifests = JsonSerializer.Deserialize<List<ProductInstallationManifest>>(vaultJson, SERIALIZER_OPTIONS);
+        string manifestsJson = await File.ReadAllTextAsync(manifestPath, cancellationToken);
+        List<ProductInstallationManifest>? installedManifests = JsonSerializer.Deserialize<List<ProductInstallationManifest>>(manifestsJson, SERIALIZER_OPTIONS);
         return installedManifests ?? new List<ProductInstallationManifest>();
     }
 
@@ -41,8 +41,8 @@ public sealed class ProductInstallationManifestStore
             return new List<ProductInstallationManifest>();
         }
 
-        string vaultJson = File.ReadAllText(manifestPath);
-        List<ProductInstallationManifest>? installedManifests = JsonSerializer.Deserialize<List<ProductInstallationManifest>>(vaultJson, SERIALIZER_OPTIONS);
+        string manifestsJson = File.ReadAllText(manifestPath);
+        List<ProductInstallationManifest>? installedManifests = JsonSerializer.Deserialize<List<ProductInstallationManifest>>(manifestsJson, SERIALIZER_OPTIONS);
         return installedManifests ?? new List<ProductInstallationManifest>();
     }
 
@@ -101,8 +101,8 @@ public sealed class ProductInstallationManifestStore
         string manifestPath = GetManifestPath();
         Directory.CreateDirectory(Path.GetDirectoryName(manifestPath)!);
 
-        string manisetsjson = JsonSerializer.Serialize(manifests, SERIALIZER_OPTIONS);
-        await File.WriteAllTextAsync(manifestPath, manisetsjson, cancellationToken);
+        string manifestsJson = JsonSerializer.Serialize(manifests, SERIALIZER_OPTIONS);
+        await File.WriteAllTextAsync(manifestPath, manifestsJson, cancellationToken);
     }
 
     private void Save(IReadOnlyList<ProductInstallationManifest> manifests)
@@ -110,8 +110,8 @@ public sealed class ProductInstallationManifestStore
         string manifestPath = GetManifestPath();
         Directory.CreateDirectory(Path.GetDirectoryName(manifestPath)!);
 
-        string manisetsjson = JsonSerializer.Serialize(manifests, SERIALIZER_OPTIONS);
-        File.WriteAllText(manifestPath, manisetsjson);
+        string manifestsJson = JsonSerializer.Serialize(manifests, SERIALIZER_OPTIONS);
+        File.WriteAllText(manifestPath, manifestsJson);
     }
 
     private string GetManifestPath()
@@ -121,11 +121,11 @@ public sealed class ProductInstallationManifestStore
 
     private void AddOrReplace(List<ProductInstallationManifest> manifests, ProductInstallationManifest manifest)
     {
-        var product = manifests.Find(m => m.RootPath == manifest.RootPath);
+        var existing = manifests.Find(m => m.RootPath == manifest.RootPath);
 
-        if (product != null)
+        if (existing != null)
         {
-            manifests.Remove(product);
+            manifests.Remove(existing);
         }
 
         manifests.Add(manifest);

@@ -103,7 +103,7 @@ namespace Launcher.Infrastructure.Product.Deployment {
 
         private static bool CheckVersion(ProductBuildManifest buildManifest, SemVersion? version) {
             if (version == null) return true;
-            return SemVersion.TryParse(buildManifest.Version, out var actuallyVersion) && actuallyVersion.Equals(version);
+            return SemVersion.TryParse(buildManifest.Version, out var actualVersion) && actualVersion.Equals(version);
         }
     }
 }

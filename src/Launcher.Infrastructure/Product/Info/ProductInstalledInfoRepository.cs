@@ -53,9 +53,7 @@ public class ProductInstalledInfoRepository : IProductInstalledInfoRepository
             SemVersion version = SemVersion.Parse(buildManifest.Version);
             string name = Path.GetFileNameWithoutExtension(installationManifest.ExePath);
             ProductAssets? assets = await _assetStore.GetAsync(buildManifest.ProductCode, cancellationToken);
-            var productInfo = new ProductInstalledInfo(buildManifest.ProductCode, name, version, installationManifest, assets);
-
-            return productInfo;
+            return new ProductInstalledInfo(buildManifest.ProductCode, name, version, installationManifest, assets);
         }
         catch (Exception e)
         {

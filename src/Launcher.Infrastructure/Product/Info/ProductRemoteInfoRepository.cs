@@ -38,9 +38,7 @@ public sealed class ProductRemoteInfoRepository : IProductRemoteInfoRepository
     public async Task<ProductRemoteInfo?> FetchByCodeAsync(string code, CancellationToken cancellationToken = default)
     {
         IReadOnlyList<ProductRemoteInfo> productInfos = await FetchAllAsync(cancellationToken);
-        ProductRemoteInfo? productInfo = productInfos.FirstOrDefault(i => i.Code == code);
-
-        return productInfo;
+        return productInfos.FirstOrDefault(i => i.Code == code);
     }
 
     private bool TryMapDtoToDomain(ProductRemoteInfoDto dto, [NotNullWhen(true)] out ProductRemoteInfo? productInfo)

@@ -21,7 +21,7 @@ public class WindowsProductLaunchProcessor : IProductLaunchProcessor
     {
         try
         {
-            // A file removed after this check still ends as FileNotFound through native error 2.
+            // A file removed after this check still ends as ExecutorNotFound through native error 2.
             if (!File.Exists(path))
             {
                 return ProductLaunchResult.Failed(ProductLaunchStatus.ExecutorNotFound);
