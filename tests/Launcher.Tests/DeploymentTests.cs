@@ -116,10 +116,13 @@ public class DeploymentTests
         var old = Assert.Single(await host.Get<IProductInstalledInfoRepository>().CollectAllAsync());
         Assert.Equal(ProductUpdateMode.Soft, old.DefineMode(remoteInfo));
         using var cancel = new CancellationTokenSource();
+        var downloader = host.Get<IProductDownloader>();
+        downloader.Pause();
         var (_, cancelled, _) = await host.DeployAsync(m =>
         {
             var deployment = m.Enqueue(manifest, remoteInfo, cancel.Token);
-            deployment.Installation.Status.Where(s => s == ProductInstallationStatus.Installing).Subscribe(_ => cancel.Cancel());
+            deployment.Installation.Status.Where(s => s == ProductInstallationStatus.Preparing).Subscribe(_ => cancel.Cancel());
+            downloader.Resume();
             return deployment;
         });
         Assert.Equal(ProductInstallationStatus.Cancelled, cancelled);
