@@ -184,7 +184,7 @@ public class DeploymentTests
         bool Holds()
         {
             try { return condition(); }
-            catch (InvalidOperationException) { return false; }
+            catch (Exception e) when (e is InvalidOperationException or ArgumentException) { return false; }
         }
 
         for (var i = 0; i < 200 && !Holds(); i++)

@@ -1,5 +1,7 @@
 using System.Collections.Concurrent;
+using System.Reactive.Concurrency;
 using System.Runtime.CompilerServices;
+using Reactive.Bindings;
 using ReactiveUI;
 using ReactiveUI.Primitives.Concurrency;
 
@@ -27,6 +29,15 @@ internal sealed class UiThread : SynchronizationContext
 
     public override void Post(SendOrPostCallback d, object? state) => _queue.Add((d, state));
 
+    /// <summary>
+    /// Also lets ReactiveProperty's collections apply their changes on the thread that makes them, as in
+    /// the program, whose services are built before any UI context exists (here xUnit's context would
+    /// otherwise be captured and the changes queued on it).
+    /// </summary>
     [ModuleInitializer]
-    internal static void Install() => RxSchedulers.MainThreadScheduler = new SynchronizationContextSequencer(new UiThread());
+    internal static void Install()
+    {
+        RxSchedulers.MainThreadScheduler = new SynchronizationContextSequencer(new UiThread());
+        ReactivePropertyScheduler.SetDefault(ImmediateScheduler.Instance);
+    }
 }
