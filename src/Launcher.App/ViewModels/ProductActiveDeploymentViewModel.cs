@@ -132,8 +132,8 @@ public sealed partial class ProductActiveDeploymentViewModel : ObservableObject,
 
     private static string GetStatusKey(ProductDownloadStatus downloadStatus, ProductInstallationStatus installationStatus)
     {
-        // Download status is checked first, so Downloading or VerifyingChecksum wins over any installation
-        // status.
+        // Download status is checked first, so Downloading or VerifyingChecksum wins over any
+        // installation status.
         return downloadStatus switch
         {
             ProductDownloadStatus.Downloading => "DeploymentStatusDownloading",
