@@ -1,16 +1,9 @@
 using Launcher.Core.Product.Services;
-using Launcher.Infrastructure.Configuration;
-using Microsoft.Extensions.Options;
 
 namespace Launcher.Infrastructure.Product.Asset;
 
 public class MockProductAssetDownloader : IProductAssetDownloader
 {
-	public MockProductAssetDownloader(IOptions<ProductStorageOptions> storageOptions)
-	{
-		_storageOptions = storageOptions.Value;
-	}
-
 	public Task<(string Icon, IReadOnlyList<string> Screenshots)> LoadImagesAsync(
 		string destPath,
 		string iconUrl,
@@ -35,9 +28,4 @@ public class MockProductAssetDownloader : IProductAssetDownloader
 
 		return destPath;
 	}
-
-	private string GetProductRootPath(string productCode)
-		=> Path.Combine(Environment.ExpandEnvironmentVariables(_storageOptions.CacheRootPath.Replace('/', Path.DirectorySeparatorChar)), productCode);
-
-	private readonly ProductStorageOptions _storageOptions;
 }
